@@ -699,7 +699,7 @@ public class DeviceBinding_OY : MonoBehaviour
                     z = -10;
                 }
                 // z = -10 gives 15.33 and z = 0 gives 33.54, so 1533 to 3354 after scaling.
-                z = z * 3.821f + 33.54f;
+                z = z * 1.821f + 33.54f;
                 z = z * 100;
                 mappingPWM = (int)z;
             }

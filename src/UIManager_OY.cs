@@ -207,7 +207,7 @@ public class UIManager_OY : MonoBehaviour
                     // name.
                     SetDeviceConfig();
 
-                    Driver_OY.Instance.AddOrUpdateDevice(portName, curDevice);
+                    Driver_OY.Instance.AddOrUpdateDevice(portName, device);
                 }
                 else
                 {
