@@ -71,7 +71,8 @@ public sealed class Hand : IDisposable
 
     public void Send(IEnumerable<byte> bytes)
     {
-        output.Write(bytes.ToArray(), 0, bytes.Count());
+        byte[] data = bytes.ToArray();
+        output.Write(data, 0, data.Length);
         output.Flush();
     }
 

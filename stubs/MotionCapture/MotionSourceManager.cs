@@ -50,7 +50,7 @@ public class MotionSourceManager : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError("MS连接失败:" + e.Message);
-            socket.Close();
+            socket?.Close();
             socket = null;
             return -1;
         }

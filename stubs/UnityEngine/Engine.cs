@@ -60,7 +60,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
-        public string name { get { return gameObject.name; } set { gameObject.name = value; } }
+        public string name { get { return gameObject.name; } }
 
         public T GetComponent<T>() where T : class
         {
@@ -201,7 +201,10 @@ namespace UnityEngine
                 {
                     invokes.Remove(invocation);
                 }
-                invocation.time += invocation.repeatRate;
+                else
+                {
+                    invocation.time += invocation.repeatRate;
+                }
                 Send(invocation.target, invocation.method);
             }
             foreach (var coroutine in coroutines.ToList())
