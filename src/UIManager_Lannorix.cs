@@ -153,6 +153,11 @@ public class UIManager_Lannorix : MonoBehaviour
             if (index != -1)
             {
                 this.comDropdown.options.Remove(this.comDropdown.options[index]);
+                // The selection stays on its port, or moves back one when that port was the last.
+                if (index < this.comDropdown.value || this.comDropdown.value == this.comDropdown.options.Count)
+                {
+                    this.comDropdown.SetValueWithoutNotify(this.comDropdown.value - 1);
+                }
             }
         }
         // The caption is rewritten by hand because editing options directly does not refresh the

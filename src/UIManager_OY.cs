@@ -274,6 +274,11 @@ public class UIManager_OY : MonoBehaviour
             if (index != -1)
             {
                 comDropdown.options.Remove(comDropdown.options[index]);
+                // The selection stays on its port, or moves back one when that port was the last.
+                if (index < comDropdown.value || comDropdown.value == comDropdown.options.Count)
+                {
+                    comDropdown.SetValueWithoutNotify(comDropdown.value - 1);
+                }
             }
 
 

@@ -48,12 +48,24 @@ public class OYPanelTests : PanelTest<UIManager_OY>
     [Fact]
     public void PluggedPortIsListedAndRemovedWhenItGoes()
     {
-        Func<bool> listed = () => ui.comDropdown.options.Any(option => option.text == "/dev/ttyUSB7");
-        using (new Hand("/dev/ttyUSB7"))
+        Func<string, bool> listed = port => ui.comDropdown.options.Any(option => option.text == port);
+        using (new Hand("/dev/ttyUSB6"))
         {
-            Until(listed);
+            Until(() => listed("/dev/ttyUSB6"));
+            using (new Hand("/dev/ttyUSB7"))
+            {
+                Until(() => listed("/dev/ttyUSB7"));
+                Do("select comDropdown " + (ui.comDropdown.options.Count - 1), "click portConnectBtn");
+                Assert.True(DorbedexSerialPort.Instance.GetSerialPortState("/dev/ttyUSB7"));
+            }
+            Until(() => !listed("/dev/ttyUSB7") && !DorbedexSerialPort.Instance.GetSerialPortState("/dev/ttyUSB7"));
+            Assert.InRange(ui.comDropdown.value, 0, ui.comDropdown.options.Count - 1);
+            using (new Hand("/dev/ttyUSB7"))
+            {
+                Until(() => listed("/dev/ttyUSB7"));
+            }
         }
-        Until(() => !listed());
+        Until(() => !listed("/dev/ttyUSB6") && !listed("/dev/ttyUSB7"));
     }
 
     [Fact]
