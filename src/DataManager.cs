@@ -113,13 +113,13 @@ public class DataManager
                 string dataStr = (redundancyData + inputData);
                 redundancyData = string.Empty;
                 int position = 0;
-                position = dataStr.IndexOf("55AA", position);
+                position = IndexOfHeader(dataStr, position);
 
-                // With no header found, everything is kept, so a header split across two reads can
-                // still be matched later.
+                // With no header found, only the last byte is kept, so a header split across two
+                // reads can still be matched later.
                 if (position == -1)
                 {
-                    redundancyData = dataStr;
+                    redundancyData = dataStr.Substring(dataStr.Length - 2);
                     return;
                 }
                 while (true)
@@ -143,10 +143,15 @@ public class DataManager
 
                     HandleOYMsg(dataStr.Substring(position, dataDLL + 7 * 2));
 
-                    // The next frame is expected to start right after this one. Nothing searches
-                    // for "55AA" again here.
+                    // Bytes between this frame and the next header are skipped.
                     position += dataDLL + 7 * 2;
-
+                    int next = IndexOfHeader(dataStr, position);
+                    if (next == -1)
+                    {
+                        redundancyData = dataStr.Substring(Math.Max(position, dataStr.Length - 2));
+                        break;
+                    }
+                    position = next;
                 }
 
             }
@@ -156,6 +161,20 @@ public class DataManager
                 return;
             }
         }
+    }
+
+    /// <summary>
+    /// The first "55AA" from start that begins on a byte boundary (an even offset in the hex
+    /// text), or -1.
+    /// </summary>
+    int IndexOfHeader(string dataStr, int start)
+    {
+        int position = dataStr.IndexOf("55AA", start);
+        while (position % 2 == 1)
+        {
+            position = dataStr.IndexOf("55AA", position + 1);
+        }
+        return position;
     }
 
     /// <summary>
@@ -196,7 +215,11 @@ public class DataManager
 
     public void ClearCacheMsg()
     {
-        receiveMsg.Clear();
+        lock (lock_obj)
+        {
+            receiveMsg.Clear();
+            redundancyData = string.Empty;
+        }
     }
 
     bool HighestBit(string hex)
@@ -224,7 +247,7 @@ public class DataManager
         try
         {
             isWorking = false;
-
+            isHandled = true;
         }
         catch (Exception e)
         {

@@ -155,10 +155,13 @@ public class DeviceBinding_OY : MonoBehaviour
                 curOyDeviceInfo.curDexterousHandMotion = dexterousHandMotions[0];
 
                 // Earlier replay coroutines are stopped before the new one starts, so only one
-                // sequence drives a device at a time.
+                // sequence drives a device at a time. Switched off, nothing new starts.
                 RemoveAllCoroutine(sn);
-                Coroutine coroutine = StartCoroutine(DriveRecordMotion(sn));
-                AddCoroutine(sn, coroutine);
+                if (isOn)
+                {
+                    Coroutine coroutine = StartCoroutine(DriveRecordMotion(sn));
+                    AddCoroutine(sn, coroutine);
+                }
             }
         }
     }
@@ -832,6 +835,8 @@ public class DeviceBinding_OY : MonoBehaviour
     {
         if (oyDeviceInfoDic.ContainsKey(sn))
         {
+            // A replay left running would write the record back when its cycle moves on.
+            RemoveAllCoroutine(sn);
             oyDeviceInfoDic.Remove(sn);
         }
     }

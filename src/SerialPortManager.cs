@@ -32,16 +32,17 @@ public class DorbedexSerialPort : Singleton<DorbedexSerialPort>
     List<string> prePortList = new List<string>();
 
     /// <summary>
-    /// Device polling starts 2 s after construction and then runs every 1500 ms.
+    /// Device polling starts 2 s after construction and then runs every 1500 ms. The timer is made
+    /// at once, so a Destory within those 2 s keeps it from starting.
     /// </summary>
     public DorbedexSerialPort()
     {
         Debug.Log("执行DorbedexSerialPort");
+        searchDeviceTimer = new UniversalTimer(OnSearDeviceTimerEvent, 1500);
         Task.Run(() =>
         {
             Thread.Sleep(2000);
-            searchDeviceTimer = new UniversalTimer(OnSearDeviceTimerEvent, 1500);
-            searchDeviceTimer.StartTimer();
+            searchDeviceTimer?.StartTimer();
         });
 
     }
@@ -56,11 +57,11 @@ public class DorbedexSerialPort : Singleton<DorbedexSerialPort>
         Loom.Instance.AddEventOnMainThread(() =>
         {
             var newPortList = GetSerialPortList();
-            int newCount = newPortList.Count;
-            int preCount = prePortList.Count;
 
+            // Both differences are taken on every tick, so a port that goes while another comes
+            // is seen even when the count stays the same.
             //插入设备
-            if (newCount > preCount)
+            if (newPortList.Except(prePortList).Any())
             {
                 var insertPorts = newPortList.Except(prePortList).ToList();
                 if (insertPorts != null)
@@ -74,9 +75,8 @@ public class DorbedexSerialPort : Singleton<DorbedexSerialPort>
 
                 }
             }
-            else
             //拔掉设备
-            if (newCount < preCount)
+            if (prePortList.Except(newPortList).Any())
             {
                 var pullOutPorts = prePortList.Except(newPortList).ToList();
                 if (pullOutPorts != null)

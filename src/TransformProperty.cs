@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 
@@ -37,13 +38,13 @@ public class TransformProperty : MonoBehaviour
         MethodInfo method_info = type_trans.GetMethod("GetLocalEulerAngles", BindingFlags.NonPublic | BindingFlags.Instance);
         object val = method_info.Invoke(this.transform, new object[] { rotationOrder });
 
-        // Parses the Vector3 string form, e.g. "(10.0, -90.0, 0.0)"; float.Parse uses the current
-        // culture, so a comma decimal separator would break the split.
+        // Parses the Vector3 string form, e.g. "(10.0, -90.0, 0.0)", which is written with a dot
+        // whatever the system's culture, so it is read the same way.
         string vals = val.ToString();
         vals = vals.Replace('(', ' ');
         vals = vals.Replace(')', ' ');
         string[] vs = vals.Split(',');
-        return new Vector3(float.Parse(vs[0]), float.Parse(vs[1]), float.Parse(vs[2]));
+        return new Vector3(float.Parse(vs[0], CultureInfo.InvariantCulture), float.Parse(vs[1], CultureInfo.InvariantCulture), float.Parse(vs[2], CultureInfo.InvariantCulture));
     }
     public Vector3 GetEulerAngle()
     {

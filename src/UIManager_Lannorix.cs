@@ -294,6 +294,6 @@ public class UIManager_Lannorix : MonoBehaviour
     }
     private void OnDestroy()
     {
-        
+        Singleton<DorbedexSerialPort>.Instance.deviceChangeEvent -= this.RefreshComList;
     }
 }

@@ -60,8 +60,8 @@ public class UIManager_OY : MonoBehaviour
         handDropdown.onValueChanged.AddListener(OnHandChangeEvent);
         autoShowBtn.onClick.AddListener(OnAutoShowBtnEvent);
 
-        // The subscription is removed in OnApplicationQuit, so the singleton does not call into a
-        // destroyed panel.
+        // The subscription is removed in OnDestroy and OnApplicationQuit, so the singleton does not
+        // call into a destroyed panel.
         Singleton<DorbedexSerialPort>.Instance.deviceChangeEvent += RefreshComList;
         InvokeRepeating("RefreshDeviceList", 0.5f, 1f);
 
@@ -570,7 +570,7 @@ public class UIManager_OY : MonoBehaviour
 
     void OnDestroy()
     {
-
+        Singleton<DorbedexSerialPort>.Instance.deviceChangeEvent -= RefreshComList;
     }
 
 

@@ -53,10 +53,18 @@ public class UniversalTimer
 
     public void SetTimerInterval(double interval)
     {
-        this.timer.Stop();
-        // The new interval counts from the restart, not from the previous tick.
-        this.timer.Interval = interval;
+        bool isEnabled = this.timer.Enabled;
+        // Start then Stop also drops the countdown of a one-shot timer that has fired, which a
+        // new interval would otherwise arm again.
         this.timer.Start();
+        this.timer.Stop();
+        this.timer.Interval = interval;
+        // Only a running timer is restarted; the new interval counts from the restart, not from
+        // the previous tick.
+        if (isEnabled)
+        {
+            this.timer.Start();
+        }
     }
 
     public void DestoryTimer()

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -39,6 +41,24 @@ public class LannorixPanelTests : PanelTest<UIManager_Lannorix>
         Do("click portConnectBtn");
         Assert.Equal("连接设备", ConnectLabel());
         Assert.False(DorbedexSerialPort.Instance.GetSerialPortState(hand.Port));
+    }
+
+    [Fact]
+    public void PluggedControllerIsListedAndRemovedWhenItGoes()
+    {
+        Func<string, bool> listed = port => ui.comDropdown.options.Any(option => option.text == port);
+        using (new Hand("/dev/ttyUSB9"))
+        {
+            Until(() => listed("/dev/ttyUSB9"));
+            using (new Hand("/dev/ttyUSB10"))
+            {
+                Until(() => listed("/dev/ttyUSB10"));
+                Do("select comDropdown " + (ui.comDropdown.options.Count - 1), "click portConnectBtn");
+                Assert.Equal("断开连接", ConnectLabel());
+            }
+            Until(() => !listed("/dev/ttyUSB10") && !DorbedexSerialPort.Instance.GetSerialPortState("/dev/ttyUSB10"));
+            Assert.Equal("连接设备", ConnectLabel());
+        }
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -60,12 +61,16 @@ public class OYPanelTests : PanelTest<UIManager_OY>
             }
             Until(() => !listed("/dev/ttyUSB7") && !DorbedexSerialPort.Instance.GetSerialPortState("/dev/ttyUSB7"));
             Assert.InRange(ui.comDropdown.value, 0, ui.comDropdown.options.Count - 1);
-            using (new Hand("/dev/ttyUSB7"))
+            var replugged = new Hand("/dev/ttyUSB7");
+            Until(() => listed("/dev/ttyUSB7"));
+            // One port goes and another comes before the next poll.
+            replugged.Dispose();
+            using (new Hand("/dev/ttyUSB8"))
             {
-                Until(() => listed("/dev/ttyUSB7"));
+                Until(() => listed("/dev/ttyUSB8") && !listed("/dev/ttyUSB7"));
             }
         }
-        Until(() => !listed("/dev/ttyUSB6") && !listed("/dev/ttyUSB7"));
+        Until(() => !listed("/dev/ttyUSB6") && !listed("/dev/ttyUSB8"));
     }
 
     [Fact]
@@ -91,7 +96,11 @@ public class OYPanelTests : PanelTest<UIManager_OY>
         Console.SetOut(log);
         try
         {
-            hand.Send(Frame(new byte[] { 0x01, 0x05, 0x80, 0x01, 0x07 }).Concat(reply.Take(4)));
+            hand.Send(Enumerable.Repeat((byte)0x11, 300));
+            Thread.Sleep(100);
+            Assert.InRange(DorbedexSerialPort.Instance.GetDataManager(hand.Port).redundancyData.Length, 0, 2);
+            // 05 5A A0 reads as hex text "055AA0": a header at an odd offset, not a frame.
+            hand.Send(new byte[] { 0x05, 0x5A, 0xA0 }.Concat(Frame(new byte[] { 0x01, 0x05, 0x80, 0x01, 0x07 })).Concat(reply.Take(4)));
             Thread.Sleep(100);
             hand.Send(reply.Skip(4));
             Thread.Sleep(100);
@@ -114,13 +123,17 @@ public class OYPanelTests : PanelTest<UIManager_OY>
     [InlineData("R", "-5 -45 -45 -45 -45 10", new[] { 2443, 13714, 13714, 13714, 13714, 6022 })]
     [InlineData("R", "99 99 99 99 99 99", new[] { 3354, 17383, 17383, 17383, 17383, 8984 })]
     [InlineData("R", "-99 -99 -99 -99 -99 -99", new[] { 1533, 10047, 10047, 10047, 10047, 100 })]
-    public void LiveDriveSendsTheAvatarsFingersAsClampedPwm(string side, string angles, int[] pwm)
+    [InlineData("L", "5 40 40 40 40 10", new[] { 1778, 13959, 13757, 13855, 13933, 5430 }, "de-DE")]
+    public void LiveDriveSendsTheAvatarsFingersAsClampedPwm(string side, string angles, int[] pwm, string culture = "")
     {
         var hand = Connect("hand4");
         Do("select frameRateDropdown 5", "select handDropdown " + (side == "R" ? 1 : 0), $"pose 0 {side} {angles}");
+        var systemCulture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
         Frames(2);
         hand.Received();
         Frames(1);
+        Thread.CurrentThread.CurrentCulture = systemCulture;
         byte[] body = new byte[] { 0x02, 0x01, 0x51, 0x12 }.Concat(pwm.SelectMany(value => new[] { (byte)value, (byte)(value >> 8), (byte)255 })).ToArray();
         Assert.Equal(Frame(body), hand.Received());
     }
@@ -163,6 +176,11 @@ public class OYPanelTests : PanelTest<UIManager_OY>
         Frames(60 * 8);
         var expected = ui.dexterousHandMotions.Concat(ui.dexterousHandMotions.Take(1)).SelectMany(motion => motion.motionSequences).Select(Step);
         Assert.Equal(expected.SelectMany(step => step), hand.Received());
+
+        Do("click portConnectBtn", "click portConnectBtn");
+        hand.Received();
+        Frames(60 * 4);
+        Assert.Empty(hand.Received());
     }
 
     [Fact]
