@@ -60,10 +60,11 @@ public class DorbedexSerialPort : Singleton<DorbedexSerialPort>
 
             // Both differences are taken on every tick, so a port that goes while another comes
             // is seen even when the count stays the same.
+            var insertPorts = newPortList.Except(prePortList).ToList();
+            var pullOutPorts = prePortList.Except(newPortList).ToList();
             //插入设备
-            if (newPortList.Except(prePortList).Any())
+            if (insertPorts.Count > 0)
             {
-                var insertPorts = newPortList.Except(prePortList).ToList();
                 if (insertPorts != null)
                 {
                     for (int i = 0; i < insertPorts.Count; i++)
@@ -76,9 +77,8 @@ public class DorbedexSerialPort : Singleton<DorbedexSerialPort>
                 }
             }
             //拔掉设备
-            if (prePortList.Except(newPortList).Any())
+            if (pullOutPorts.Count > 0)
             {
-                var pullOutPorts = prePortList.Except(newPortList).ToList();
                 if (pullOutPorts != null)
                 {
                     for (int i = 0; i < pullOutPorts.Count; i++)
