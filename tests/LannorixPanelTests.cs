@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -46,17 +44,10 @@ public class LannorixPanelTests : PanelTest<UIManager_Lannorix>
     [Fact]
     public void PluggedControllerIsListedAndRemovedWhenItGoes()
     {
-        Func<string, bool> listed = port => ui.comDropdown.options.Any(option => option.text == port);
         using (new Hand("/dev/ttyUSB9"))
         {
-            Until(() => listed("/dev/ttyUSB9"));
-            using (new Hand("/dev/ttyUSB10"))
-            {
-                Until(() => listed("/dev/ttyUSB10"));
-                Do("select comDropdown " + (ui.comDropdown.options.Count - 1), "click portConnectBtn");
-                Assert.Equal("断开连接", ConnectLabel());
-            }
-            Until(() => !listed("/dev/ttyUSB10") && !DorbedexSerialPort.Instance.GetSerialPortState("/dev/ttyUSB10"));
+            Until(() => Listed("/dev/ttyUSB9"));
+            OpenLastPortAndUnplugIt("/dev/ttyUSB10");
             Assert.Equal("连接设备", ConnectLabel());
         }
     }

@@ -49,28 +49,20 @@ public class OYPanelTests : PanelTest<UIManager_OY>
     [Fact]
     public void PluggedPortIsListedAndRemovedWhenItGoes()
     {
-        Func<string, bool> listed = port => ui.comDropdown.options.Any(option => option.text == port);
         using (new Hand("/dev/ttyUSB6"))
         {
-            Until(() => listed("/dev/ttyUSB6"));
-            using (new Hand("/dev/ttyUSB7"))
-            {
-                Until(() => listed("/dev/ttyUSB7"));
-                Do("select comDropdown " + (ui.comDropdown.options.Count - 1), "click portConnectBtn");
-                Assert.True(DorbedexSerialPort.Instance.GetSerialPortState("/dev/ttyUSB7"));
-            }
-            Until(() => !listed("/dev/ttyUSB7") && !DorbedexSerialPort.Instance.GetSerialPortState("/dev/ttyUSB7"));
-            Assert.InRange(ui.comDropdown.value, 0, ui.comDropdown.options.Count - 1);
+            Until(() => Listed("/dev/ttyUSB6"));
+            OpenLastPortAndUnplugIt("/dev/ttyUSB7");
             var replugged = new Hand("/dev/ttyUSB7");
-            Until(() => listed("/dev/ttyUSB7"));
+            Until(() => Listed("/dev/ttyUSB7"));
             // One port goes and another comes before the next poll.
             replugged.Dispose();
             using (new Hand("/dev/ttyUSB8"))
             {
-                Until(() => listed("/dev/ttyUSB8") && !listed("/dev/ttyUSB7"));
+                Until(() => Listed("/dev/ttyUSB8") && !Listed("/dev/ttyUSB7"));
             }
         }
-        Until(() => !listed("/dev/ttyUSB6") && !listed("/dev/ttyUSB8"));
+        Until(() => !Listed("/dev/ttyUSB6") && !Listed("/dev/ttyUSB8"));
     }
 
     [Fact]

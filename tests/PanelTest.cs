@@ -162,6 +162,29 @@ public abstract class PanelTest<T> : IDisposable where T : MonoBehaviour
         Do("select comDropdown " + options.FindIndex(option => option.text == port));
     }
 
+    protected bool Listed(string port)
+    {
+        return Widget<Dropdown>("comDropdown").options.Any(option => option.text == port);
+    }
+
+    /// <summary>
+    /// With another port listed already, plugs the port in, opens it as the last option and
+    /// unplugs it: it leaves the list, is closed, and the selection stays in the list.
+    /// </summary>
+    protected void OpenLastPortAndUnplugIt(string port)
+    {
+        var comDropdown = Widget<Dropdown>("comDropdown");
+        using (new Hand(port))
+        {
+            Until(() => Listed(port));
+            Do("select comDropdown " + (comDropdown.options.Count - 1), "click portConnectBtn");
+            Assert.True(DorbedexSerialPort.Instance.GetSerialPortState(port));
+            Assert.Equal("断开连接", ConnectLabel());
+        }
+        Until(() => !Listed(port) && !DorbedexSerialPort.Instance.GetSerialPortState(port));
+        Assert.InRange(comDropdown.value, 0, comDropdown.options.Count - 1);
+    }
+
     protected Hand Plug(string name)
     {
         var hand = new Hand("/tmp/" + name);
