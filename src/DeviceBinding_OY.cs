@@ -524,31 +524,30 @@ public class DeviceBinding_OY : MonoBehaviour
         var littleFinger = SplitShort((short)GetMappingPWM(handType, 4, curlittleFinger));
         var thumb1 = SplitShort((short)GetMappingPWM(handType, 5, curthumb1));
 
-        // SplitShort returns (high, low), so Item2 goes first to put the low byte ahead of the
-        // high one.
-        buf[6] = thumb2.Item2;
-        buf[7] = thumb2.Item1;
+        // Each servo's low byte goes ahead of its high one.
+        buf[6] = thumb2.lowByte;
+        buf[7] = thumb2.highByte;
         buf[8] = 255;
 
-        buf[9] = indexFinger.Item2;
-        buf[10] = indexFinger.Item1;
+        buf[9] = indexFinger.lowByte;
+        buf[10] = indexFinger.highByte;
         buf[11] = 255;
 
-        buf[12] = middleFinger.Item2;
-        buf[13] = middleFinger.Item1;
+        buf[12] = middleFinger.lowByte;
+        buf[13] = middleFinger.highByte;
         buf[14] = 255;
 
-        buf[15] = ringFinger.Item2;
-        buf[16] = ringFinger.Item1;
+        buf[15] = ringFinger.lowByte;
+        buf[16] = ringFinger.highByte;
         buf[17] = 255;
 
-        buf[18] = littleFinger.Item2;
-        buf[19] = littleFinger.Item1;
+        buf[18] = littleFinger.lowByte;
+        buf[19] = littleFinger.highByte;
         buf[20] = 255;
 
         //第一根拇指
-        buf[21] = thumb1.Item2;
-        buf[22] = thumb1.Item1;
+        buf[21] = thumb1.lowByte;
+        buf[22] = thumb1.highByte;
         buf[23] = 255;
 
         // XOR of bytes 2 through 23, the hand id up to the last speed byte, written to the final
