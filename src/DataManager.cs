@@ -132,19 +132,19 @@ public class DataManager
                         break;
                     }
                     // The length is in bytes; doubling it gives hex characters.
-                    int dataDLL = Int32.Parse((dataStr.Substring(position + 5 * 2, 2)), System.Globalization.NumberStyles.AllowHexSpecifier) * 2;
+                    int dataLength = Int32.Parse(dataStr.Substring(position + 5 * 2, 2), System.Globalization.NumberStyles.AllowHexSpecifier) * 2;
                     // If only part of the frame is here, it is kept from its header onward and
                     // parsed again on the next read.
-                    if (position + dataDLL + 7 * 2 > dataStr.Length)
+                    if (position + dataLength + 7 * 2 > dataStr.Length)
                     {
                         redundancyData = dataStr.Substring(position);
                         break;
                     }
 
-                    HandleOYMsg(dataStr.Substring(position, dataDLL + 7 * 2));
+                    HandleOYMsg(dataStr.Substring(position, dataLength + 7 * 2));
 
                     // Bytes between this frame and the next header are skipped.
-                    position += dataDLL + 7 * 2;
+                    position += dataLength + 7 * 2;
                     int next = IndexOfHeader(dataStr, position);
                     if (next == -1)
                     {
@@ -186,12 +186,11 @@ public class DataManager
         if (!dataStr.Contains("55AA")) return;
 
         string messageType = dataStr.Substring(8, 2);
-        // HighestBit returns true when bit 7 of the type byte is clear. Only such frames are
-        // treated as replies, and the rest log byte 5.
-        bool hbState = HighestBit(messageType);
+        // Only frames whose type byte has bit 7 clear are treated as replies; the rest log byte 5.
+        bool isHighestBitClear = IsHighestBitClear(messageType);
         messageType = ConvertLow7(messageType);
 
-        if (hbState)
+        if (isHighestBitClear)
         {
             if (messageType == "00")
             {
@@ -222,7 +221,7 @@ public class DataManager
         }
     }
 
-    bool HighestBit(string hex)
+    bool IsHighestBitClear(string hex)
     {
         byte value = Convert.ToByte(hex, 16);
         bool bitState = (value & 0b1000_0000) == 0;

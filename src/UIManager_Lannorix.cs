@@ -71,11 +71,11 @@ public class UIManager_Lannorix : MonoBehaviour
                 // empty and client_port keeps its previous value.
                 for (int i = 0; i < 5; i++)
                 {
-                    int port_t = UnityEngine.Random.Range(2000, 60000);
-                    bool isPower = Common.IsPortAvailable(port_t, ProtocolType.Tcp);
-                    if (isPower)
+                    int randomPort = UnityEngine.Random.Range(2000, 60000);
+                    bool isAvailable = Common.IsPortAvailable(randomPort, ProtocolType.Tcp);
+                    if (isAvailable)
                     {
-                        clientPort = port_t.ToString();
+                        clientPort = randomPort.ToString();
                         sourceManager.client_port = clientPort;
                         break;
                     }

@@ -421,9 +421,9 @@ public class UIManager_OY : MonoBehaviour
             curDevice = devices[deviceDropdown.value];
             Debug.Log("当前ms设备:" + curDevice.name);
             // The port is first unbound from every device, so it ends up bound to exactly one.
-            foreach (var dm in devices)
+            foreach (var device in devices)
             {
-                dm.RemoveOyDeviceInfo(com);
+                device.RemoveOyDeviceInfo(com);
             }
             Driver_OY.Instance.AddOrUpdateDevice(com, curDevice);
             SetDeviceConfig();
