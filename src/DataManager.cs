@@ -112,8 +112,7 @@ public class DataManager
                 // one read is completed by the next.
                 string dataStr = (redundancyData + inputData);
                 redundancyData = string.Empty;
-                int position = 0;
-                position = IndexOfHeader(dataStr, position);
+                int position = IndexOfHeader(dataStr, 0);
 
                 // With no header found, only the last byte is kept, so a header split across two
                 // reads can still be matched later.
@@ -224,8 +223,7 @@ public class DataManager
     bool IsHighestBitClear(string hex)
     {
         byte value = Convert.ToByte(hex, 16);
-        bool bitState = (value & 0b1000_0000) == 0;
-        return bitState;
+        return (value & 0b1000_0000) == 0;
     }
 
     string ConvertLow7(string hexInput)
@@ -234,8 +232,7 @@ public class DataManager
 
         byte newValue = (byte)(byteValue & 0b0111_1111);
 
-        string str = newValue.ToString("X2");
-        return str;
+        return newValue.ToString("X2");
     }
 
 

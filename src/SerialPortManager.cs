@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.IO.Ports;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.Events;
@@ -292,11 +291,6 @@ public class DorbedexSerialPort : Singleton<DorbedexSerialPort>
                 {
                     if (bytes != null)
                     {
-                        StringBuilder hexString = new StringBuilder(bytes.Length * 2);
-                        foreach (byte b in bytes)
-                        {
-                            hexString.Append(b.ToString("X2"));
-                        }
                         info.sp.Write(bytes, 0, bytes.Length);
                     }
                     else
@@ -336,8 +330,7 @@ public class DorbedexSerialPort : Singleton<DorbedexSerialPort>
 
     long GetTimestamp_MS()
     {
-        long ticks = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        return ticks;
+        return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
     }
 
     public bool Destory()

@@ -116,11 +116,11 @@ public class UIManager_Lannorix : MonoBehaviour
             bool isOpen = Singleton<DorbedexSerialPort>.Instance.GetSerialPortState(curPortName);
             if (isOpen)
             {
-                bool state = Driver_Lannorix.Instance.CloseSeroalPortDevice(curPortName);
+                Driver_Lannorix.Instance.CloseSeroalPortDevice(curPortName);
             }
             else
             {
-                bool state = Driver_Lannorix.Instance.OpenSerialPortDevice(curPortName);
+                Driver_Lannorix.Instance.OpenSerialPortDevice(curPortName);
             }
         }
         
